@@ -59,8 +59,8 @@ public class PatchTests
 	public void RefusesAPatchedLibrary ()
 	{
 		Run (Standin, out string folder);
-		Assert.Equal ("Assembly already patched", Run (Path.Combine (folder, "Assembly-CSharp-PATCHED.dll"), out folder).Trim ());
-		Assert.False (File.Exists (Path.Combine (folder, "Assembly-CSharp-PATCHED.dll")));
+		Assert.Equal ("Assembly already patched", Run (Path.Combine (folder, "Assembly-CSharp-PATCHED.dll"), out string patchedFolder).Trim ());
+		Assert.False (File.Exists (Path.Combine (patchedFolder, "Assembly-CSharp-PATCHED.dll")));
 	}
 
 	[Fact]
@@ -72,7 +72,7 @@ public class PatchTests
 			puzzleGame.Methods.Remove (puzzleGame.Methods.First (method => method.Name == "OnUpdate"));
 			module.Write (library);
 		}
-		string output = Run (library, out string folder);
+		string output = Run (library, out _);
 		Assert.Contains ("ERROR: Did not find PuzzleGame.OnUpdate()", output);
 		Assert.Contains ("Done", output);
 	}
