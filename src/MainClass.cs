@@ -32,7 +32,7 @@ namespace hpfixer
 			// run.
 			markTypePatched (module, gameManager);
 
-			hardA (module);
+			sessionInit (module);
 
 			alphaInv (module);
 
@@ -45,7 +45,7 @@ namespace hpfixer
 
 		}
 
-		private static void hardA (ModuleDefinition module) {
+		private static void sessionInit (ModuleDefinition module) {
 			TypeDefinition gameManager = module.GetType ("GameManager");
 			addHook (gameManager, "BeginGameSession", false, 0, true, typeof(Un.Lucky).GetMethod("Init"));
 		}
